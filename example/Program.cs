@@ -1,30 +1,21 @@
-// The host's part, as the game and the mod loader do it: the game's shader, bodies and strings, then
-// the plugin loaded, the strings loaded and the body catalog made available.
+// The host's part, as the game and the mod loader do it.
 using System;
-using System.Collections.Generic;
 using Kiryu;
 using RoR2;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 
-Addressables.Register("RoR2/Base/Shaders/HGStandard.shader", new Shader { name = "HGStandard" });
+Addressables.assets["RoR2/Base/Shaders/HGStandard.shader"] = new Shader { name = "HGStandard" };
 
-GameObject loader = new("LoaderBody");
-GameObject model = new("mdlLoader");
+GameObject loader = new("LoaderBody"), model = new("mdlLoader");
 loader.AddComponent<ModelLocator>().modelTransform = model.transform;
-foreach (string rendererName in new[] { "LoaderArms", "LoaderBodyMesh", "LoaderMechMesh" }) {
-    GameObject child = new(rendererName);
-    child.AddComponent<Renderer>();
-    child.transform.SetParent(model.transform);
-}
-SkinDef[] skins = { new() { name = "skinLoaderDefault", nameToken = "LOADER_SKIN_DEFAULT_NAME" }, new() { name = "skinLoaderAlt", nameToken = "LOADER_SKIN_ALT_NAME" } };
+foreach (string rendererName in new[] { "Arms", "Body", "Mech" })
+    new GameObject(rendererName).AddComponent<Renderer>().gameObject.transform.SetParent(model.transform);
+SkinDef[] skins = [new() { name = "Default", nameToken = "DEFAULT" }, new() { name = "Alt", nameToken = "ALT" }];
 model.AddComponent<ModelSkinController>().skins = skins;
 BodyCatalog.SetBodyPrefabs(new GameObject("CommandoBody"), loader);
-
-Language language = new(new Dictionary<string, string> {
-    ["LOADER_SKIN_DEFAULT_NAME"] = "Default",
-    ["LOADER_SKIN_ALT_NAME"] = "Classic",
-});
+BodyCatalog.skins = [[], skins];
+Language language = new(new() { ["DEFAULT"] = "Loader", ["ALT"] = "Classic" });
 
 new GameObject("BepInEx_Manager").AddComponent<KiryuPlugin>();
 language.LoadStrings();

@@ -4,7 +4,6 @@ using System.Reflection;
 using UnityEngine;
 
 namespace BepInEx {
-    [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute {
         public string Name { get; }
 
@@ -19,13 +18,9 @@ namespace BepInEx {
 }
 
 namespace BepInEx.Logging {
-    public class ManualLogSource {
-        public string SourceName { get; }
+    public class ManualLogSource(string sourceName) {
+        public void LogWarning(object data) => Console.WriteLine($"[Warning:{sourceName}] {data}");
 
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
-
-        public void LogWarning(object data) => Console.WriteLine($"[Warning:{SourceName}] {data}");
-
-        public void LogError(object data) => Console.WriteLine($"[Error  :{SourceName}] {data}");
+        public void LogError(object data) => Console.WriteLine($"[Error  :{sourceName}] {data}");
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for MonoMod's HookEndpointManager: hooks on instance methods with no other arguments and
-// no result, with the detouring handed on to Lib.Harmony.
+// Stand-in for MonoMod's HookEndpointManager on methods with no arguments or result, through Harmony.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -7,34 +6,24 @@ using HarmonyLib;
 
 namespace MonoMod.RuntimeDetour.HookGen {
     public static class HookEndpointManager {
-        private static readonly Harmony harmony = new("MonoMod.RuntimeDetour.HookGen");
         private static readonly Dictionary<MethodBase, List<Delegate>> hooks = new();
         [ThreadStatic] private static bool runOwnBody;
 
-        // Every call of the method runs the hook, given a delegate that runs the method's own body (or
-        // the hook added before), then the instance.
+        // A call runs the last hook; its orig runs the hook before it, or the method's own body.
         public static void Add(MethodBase method, Delegate hook) {
-            if (!hooks.TryGetValue(method, out List<Delegate> methodHooks)) {
-                hooks[method] = methodHooks = new();
-                harmony.Patch(method, prefix: new HarmonyMethod(typeof(HookEndpointManager).GetMethod(nameof(Prefix), BindingFlags.Static | BindingFlags.NonPublic)));
-            }
-            methodHooks.Add(hook);
+            if (hooks.TryAdd(method, new()))
+                new Harmony(nameof(HookEndpointManager)).Patch(method, new HarmonyMethod(typeof(HookEndpointManager), nameof(Prefix)));
+            hooks[method].Add(hook);
         }
 
-        public static void Remove(MethodBase method, Delegate hook) {
-            if (hooks.TryGetValue(method, out List<Delegate> methodHooks))
-                methodHooks.Remove(hook);
-        }
+        public static void Remove(MethodBase method, Delegate hook) => hooks[method].Remove(hook);
 
-        // Returns true to run the method's own body.
         private static bool Prefix(object __instance, MethodBase __originalMethod) {
-            List<Delegate> methodHooks = hooks[__originalMethod];
-            if (runOwnBody || methodHooks.Count == 0) {
-                runOwnBody = false;
-                return true;
-            }
-            Run(__originalMethod, methodHooks.Count - 1, __instance);
-            return false;
+            bool ownBody = runOwnBody || hooks[__originalMethod].Count == 0;
+            runOwnBody = false;
+            if (!ownBody)
+                Run(__originalMethod, hooks[__originalMethod].Count - 1, __instance);
+            return ownBody;
         }
 
         private static void Run(MethodBase method, int index, object self) {

@@ -9,8 +9,8 @@ namespace RoR2 {
     public enum BodyIndex { None = -1 }
 
     public class ResourceAvailability {
-        private bool available;
         private Action onAvailable;
+        private bool available;
 
         public void CallWhenAvailable(Action callback) {
             if (available)
@@ -22,21 +22,17 @@ namespace RoR2 {
         public void MakeAvailable() {
             available = true;
             onAvailable?.Invoke();
-            onAvailable = null;
         }
     }
 
     public static class BodyCatalog {
-        private static GameObject[] bodyPrefabs = Array.Empty<GameObject>();
-        public static ResourceAvailability availability = new();
-        public static SkinDef[][] skins = Array.Empty<SkinDef[]>();
+        private static GameObject[] bodyPrefabs;
+        public static ResourceAvailability availability;
+        public static SkinDef[][] skins;
 
-        // The host's part: the game's bodies, each with the skins of its model's ModelSkinController.
-        // The catalog starts anew, not yet available.
+        // The host's part, with skins: a new catalog, not yet available.
         public static void SetBodyPrefabs(params GameObject[] prefabs) {
             bodyPrefabs = prefabs;
-            skins = prefabs.Select(prefab => prefab.GetComponent<ModelLocator>()?.modelTransform.gameObject
-                .GetComponent<ModelSkinController>()?.skins ?? Array.Empty<SkinDef>()).ToArray();
             availability = new();
         }
 
@@ -53,7 +49,7 @@ namespace RoR2 {
         public SkinDef[] skins;
     }
 
-    public class CharacterModel : MonoBehaviour {
+    public class CharacterModel {
         public struct RendererInfo {
             public Material defaultMaterial;
             public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
@@ -79,28 +75,23 @@ namespace RoR2 {
         public ProjectileGhostReplacement[] projectileGhostReplacements;
 
         public struct GameObjectActivation { }
+        public struct MinionSkinReplacement { }
+        public struct ProjectileGhostReplacement { }
 
         public struct MeshReplacement {
             public Mesh mesh;
             public Renderer renderer;
         }
 
-        public struct MinionSkinReplacement { }
-
-        public struct ProjectileGhostReplacement { }
-
-        // A skin wakes by working through its renderer infos, so it fails while they are still empty.
+        // Fails on a skin whose fields are still empty.
         private void Awake() {
             foreach (CharacterModel.RendererInfo rendererInfo in rendererInfos)
                 _ = rendererInfo.renderer.name;
         }
     }
 
-    public class Language {
-        private readonly Dictionary<string, string> ownStrings;
-        private Dictionary<string, string> strings = new();
-
-        public Language(Dictionary<string, string> ownStrings) => this.ownStrings = ownStrings;
+    public class Language(Dictionary<string, string> ownStrings) {
+        private Dictionary<string, string> strings;
 
         // Not inlined, so that a hook on it is always reached.
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -108,12 +99,12 @@ namespace RoR2 {
 
         public void SetStringByToken(string token, string localizedString) => strings[token] = localizedString;
 
-        public string GetString(string token) => strings.GetValueOrDefault(token, token);
+        public string GetString(string token) => strings[token];
     }
 }
 
 namespace RoR2.ContentManagement {
     public static class ContentManager {
-        public static UnlockableDef[] unlockableDefs = Array.Empty<UnlockableDef>();
+        public static UnlockableDef[] unlockableDefs = [];
     }
 }

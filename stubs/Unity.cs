@@ -7,19 +7,18 @@ using System.Reflection;
 
 namespace UnityEngine {
     public class Object {
-        public string name { get; set; }
+        public string name;
 
         public static implicit operator bool(Object obj) => obj is not null;
 
-        // Sends an engine message (Awake, Start) by name, as the engine does.
+        // As the engine sends Awake and Start.
         internal void SendMessage(string message) =>
-            GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                ?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
+            GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
     }
 
     public class GameObject : Object {
         private readonly List<Component> components = new();
-        public Transform transform { get; }
+        public readonly Transform transform;
 
         public GameObject(string name) {
             this.name = name;
@@ -36,14 +35,12 @@ namespace UnityEngine {
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => ComponentsInChildren<T>().ToArray();
-
-        private IEnumerable<T> ComponentsInChildren<T>() =>
-            components.OfType<T>().Concat(transform.children.SelectMany(child => child.gameObject.ComponentsInChildren<T>()));
+        public T[] GetComponentsInChildren<T>(bool includeInactive) =>
+            components.OfType<T>().Concat(transform.children.SelectMany(child => child.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
     }
 
     public class Component : Object {
-        public GameObject gameObject { get; internal set; }
+        public GameObject gameObject;
     }
 
     public class Transform : Component {
@@ -53,7 +50,6 @@ namespace UnityEngine {
     }
 
     public class MonoBehaviour : Component { }
-
     public class Renderer : Component { }
 
     public class ScriptableObject : Object {
@@ -67,30 +63,21 @@ namespace UnityEngine {
     public class Shader : Object { }
 
     public class Material : Object {
-        public Shader shader { get; set; }
+        public Shader shader;
     }
 
     public class Mesh : Object { }
-
     public class Sprite : Object { }
 
-    // The bundle is a text file naming its assets, one a line; each is made once, when first loaded.
+    // The bundle is a text file naming its assets, one a line.
     public class AssetBundle : Object {
-        private string[] assetNames;
-        private readonly Dictionary<string, Object> assets = new();
+        private Dictionary<string, Object> assets;
 
-        public static AssetBundle LoadFromStream(Stream stream) {
-            using StreamReader reader = new(stream);
-            return new() { assetNames = reader.ReadToEnd().Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries) };
-        }
+        public static AssetBundle LoadFromStream(Stream stream) =>
+            new() { assets = new StreamReader(stream).ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries).ToDictionary(name => name, _ => (Object)null) };
 
-        public T LoadAsset<T>(string name) where T : Object, new() {
-            if (!assetNames.Contains(name))
-                return null;
-            if (!assets.TryGetValue(name, out Object asset))
-                assets[name] = asset = new T { name = name };
-            return asset as T;
-        }
+        public T LoadAsset<T>(string name) where T : Object, new() =>
+            assets.ContainsKey(name) ? (T)(assets[name] ??= new T { name = name }) : null;
     }
 }
 
@@ -100,12 +87,10 @@ namespace UnityEngine.Rendering {
 
 namespace UnityEngine.AddressableAssets {
     public static class Addressables {
-        private static readonly Dictionary<object, Object> assets = new();
+        // Filled by the host.
+        public static readonly Dictionary<object, Object> assets = new();
 
-        // The host's part: the game's asset at an address.
-        public static void Register(object key, Object asset) => assets[key] = asset;
-
-        public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key) where T : Object => new((T)assets.GetValueOrDefault(key));
+        public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key) where T : Object => new((T)assets[key]);
     }
 
     public readonly struct AsyncOperationHandle<T>(T result) {
