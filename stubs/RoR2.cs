@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace RoR2 {
-    public enum BodyIndex { None = -1 }
+    public enum BodyIndex { }
 
     public class ResourceAvailability {
         private Action onAvailable;
