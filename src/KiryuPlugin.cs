@@ -73,44 +73,44 @@ namespace Kiryu {
 
         private static void AddLoaderBodyKiryuSkinSkin() {
             string prefabName = "LoaderBody";
-            string sSkinName = "KiryuSkin";
+            string skinName = "KiryuSkin";
             try {
                 GameObject prefab = BodyCatalog.FindBodyPrefab(prefabName);
                 if (!prefab) {
-                    InstanceLogger.LogWarning($"Failed to add \"{sSkinName}\" skin because \"{prefabName}\" doesn't exist");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin because \"{prefabName}\" doesn't exist");
                     return;
                 }
 
                 ModelLocator modelLocator = prefab.GetComponent<ModelLocator>();
                 if (!modelLocator) {
-                    InstanceLogger.LogWarning($"Failed to add \"{sSkinName}\" skin to \"{prefabName}\" because it doesn't have \"ModelLocator\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{prefabName}\" because it doesn't have \"ModelLocator\" component");
                     return;
                 }
 
                 GameObject model = modelLocator.modelTransform.gameObject;
                 ModelSkinController skinController = model ? model.GetComponent<ModelSkinController>() : null;
                 if (!skinController) {
-                    InstanceLogger.LogWarning($"Failed to add \"{sSkinName}\" skin to \"{prefabName}\" because it doesn't have \"ModelSkinController\" component");
+                    InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{prefabName}\" because it doesn't have \"ModelSkinController\" component");
                     return;
                 }
 
                 Renderer[] childrenRenderers = model.GetComponentsInChildren<Renderer>(true);
 
-                SkinDef sSkin = ScriptableObject.CreateInstance<SkinDef>();
+                SkinDef skin = ScriptableObject.CreateInstance<SkinDef>();
                 // Each field is set through TryCatchThrow, so a failure is reported with the name
                 // of the field that caused it.
-                TryCatchThrow("Icon", () => sSkin.icon = assetBundle.LoadAsset<Sprite>(@"Assets\SkinMods\Kiryu\Icons\KiryuSkinIcon.png"));
+                TryCatchThrow("Icon", () => skin.icon = assetBundle.LoadAsset<Sprite>(@"Assets\SkinMods\Kiryu\Icons\KiryuSkinIcon.png"));
 
-                sSkin.name = sSkinName;
-                sSkin.nameToken = "QUABEZA_SKIN_KIRYUSKIN_NAME";
-                sSkin.rootObject = model;
+                skin.name = skinName;
+                skin.nameToken = "QUABEZA_SKIN_KIRYUSKIN_NAME";
+                skin.rootObject = model;
                 // The first existing skin is the base, so anything this skin does not override
                 // comes from that skin. Throws if the controller has no skins.
-                TryCatchThrow("Base Skins", () => sSkin.baseSkins = new SkinDef[] { skinController.skins[0] });
+                TryCatchThrow("Base Skins", () => skin.baseSkins = new SkinDef[] { skinController.skins[0] });
                 // Null if no unlockable named "Kiryu" is registered.
-                TryCatchThrow("Unlockable Name", () => sSkin.unlockableDef = ContentManager.unlockableDefs.FirstOrDefault(def => def.cachedName == "Kiryu"));
-                TryCatchThrow("Game Object Activations", () => sSkin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>());
-                TryCatchThrow("Renderer Infos", () => sSkin.rendererInfos = new CharacterModel.RendererInfo[] {
+                TryCatchThrow("Unlockable Name", () => skin.unlockableDef = ContentManager.unlockableDefs.FirstOrDefault(def => def.cachedName == "Kiryu"));
+                TryCatchThrow("Game Object Activations", () => skin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>());
+                TryCatchThrow("Renderer Infos", () => skin.rendererInfos = new CharacterModel.RendererInfo[] {
                     new() {
                         defaultMaterial = assetBundle.LoadAsset<Material>("Assets/Resources/KIryu.mat"),
                         defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
@@ -118,7 +118,7 @@ namespace Kiryu {
                         renderer = childrenRenderers[2]
                     }
                 });
-                TryCatchThrow("Mesh Replacements", () => sSkin.meshReplacements = new SkinDef.MeshReplacement[] {
+                TryCatchThrow("Mesh Replacements", () => skin.meshReplacements = new SkinDef.MeshReplacement[] {
                     new() {
                         mesh = assetBundle.LoadAsset<Mesh>(@"Assets\SkinMods\Kiryu\Meshes\kiryu.mesh"),
                         renderer = childrenRenderers[2]
@@ -128,22 +128,22 @@ namespace Kiryu {
                         renderer = childrenRenderers[1]
                     }
                 });
-                TryCatchThrow("Minion Skin Replacements", () => sSkin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>());
-                TryCatchThrow("Projectile Ghost Replacements", () => sSkin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>());
+                TryCatchThrow("Minion Skin Replacements", () => skin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>());
+                TryCatchThrow("Projectile Ghost Replacements", () => skin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>());
 
                 // The new skin is appended after the existing ones, so their indices stay as they
                 // were; the new skin's index is the old array length.
                 Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
-                skinController.skins[skinController.skins.Length - 1] = sSkin;
+                skinController.skins[skinController.skins.Length - 1] = skin;
                 // BodyCatalog keeps its own per-body skin array, so it is pointed at the resized
                 // array; otherwise the catalog would still list only the old skins.
                 BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(prefab)] = skinController.skins;
             } catch (FieldException e) {
-                InstanceLogger.LogWarning($"Failed to add \"{sSkinName}\" skin to \"{prefabName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{prefabName}\"");
                 InstanceLogger.LogWarning($"Field causing issue: {e.Message}");
                 InstanceLogger.LogError(e.InnerException);
             } catch (Exception e) {
-                InstanceLogger.LogWarning($"Failed to add \"{sSkinName}\" skin to \"{prefabName}\"");
+                InstanceLogger.LogWarning($"Failed to add \"{skinName}\" skin to \"{prefabName}\"");
                 InstanceLogger.LogError(e);
             }
         }
